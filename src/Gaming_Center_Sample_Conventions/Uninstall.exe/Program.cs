@@ -18,7 +18,7 @@ namespace Uininstallexe
         delegate void OneArgDelegate(int arg);
         delegate void TwoArgDelegate(string arg, int arg2);
         public int exitcode;
-        static string ospath = Path.GetPathRoot(Environment.SystemDirectory);
+        static string ospath = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
 
         static int Main(string[] args)
         {
@@ -441,8 +441,8 @@ namespace Uininstallexe
                 }
 
                 #region Encryption
-                string decryptokey = "YOUR_LOG_ENCRYPTION_KEY";
-                string decryptoIV = "YOUR_LOG_ENCRYPTION_IV";
+                string decryptokey = System.Configuration.ConfigurationManager.AppSettings["LogEncryptionKey"];
+                string decryptoIV = System.Configuration.ConfigurationManager.AppSettings["LogEncryptionIV"];
                 SecureAES aES = new SecureAES();
                 StorageFile PackageLog = await GetFileAsync(await StorageFolder.GetFolderFromPathAsync(ospath + @"ProgramData\BRIVERIA\"), "ACUTLog.zip");
                 await aES.EncryptAesFileAsync(PackageLog, decryptokey, decryptoIV);

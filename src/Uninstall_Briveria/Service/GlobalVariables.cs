@@ -5,7 +5,7 @@ namespace Uninstaller
     class GlobalVariables
     {
         public static string exepath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
-        public static string Logpath = System.IO.Path.GetPathRoot(Environment.SystemDirectory) + @"ProgramData\BRIVERIA\ACUTLog\LOG\";
+        public static string Logpath = System.IO.Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)) + @"ProgramData\BRIVERIA\ACUTLog\LOG\";
 
         public static string UninstallLogpath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + @"LOG\UninstallLog\";
 
