@@ -37,8 +37,8 @@ namespace Uninstaller
             if (i > 5)
             {
 
-                killProcess("ArmouryCrate.Service.exe");
-                killProcess("ArmouryCrate.UserSessionHelper.exe");
+                killProcess("ArmouryCrate.Service");
+                killProcess("ArmouryCrate.UserSessionHelper");
                 System.Threading.Thread.Sleep(2000);
             }
             if (ServiceStatus("ArmouryCrateService") != "Stopped")
@@ -58,7 +58,7 @@ namespace Uninstaller
             if (i > 5)
             {
 
-                killProcess("LightingService.exe");
+                killProcess("LightingService");
                 System.Threading.Thread.Sleep(2000);
             }
             if (ServiceStatus("LightingService") != "Stopped")
@@ -76,7 +76,7 @@ namespace Uninstaller
             if (i > 5)
             {
 
-                killProcess("ROGLiveService.exe");
+                killProcess("ROGLiveService");
                 System.Threading.Thread.Sleep(2000);
             }
             if (ServiceStatus("ROG Live Service") != "Stopped")
