@@ -276,7 +276,7 @@ namespace Uininstallexe
 
                     if (CommonFunction.Getregistry_errorflag().Equals("1111"))
                     {
-                        exitcode = (int)UES.m_uninstallManager.t_WiseUninstall_DeviceView();
+                        exitcode = (int)UES.m_uninstallManager.WiseUninstall_DeviceView();
                         UES.exitcode = exitcode;
                         if (exitcode == 0)
                         {
@@ -296,7 +296,7 @@ namespace Uininstallexe
                         if (exitcode != 0)
                         {
                             UES.exitcode = exitcode;
-                            exitcode = (int)UES.m_uninstallManager.t_WiseUninstall_DeviceView();
+                            exitcode = (int)UES.m_uninstallManager.WiseUninstall_DeviceView();
                             UES.exitcode = exitcode;
 
                             if (exitcode == 0)

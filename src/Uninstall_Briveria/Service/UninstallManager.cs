@@ -81,7 +81,7 @@ namespace Uninstaller
             return Run("WiseUninstall", () => dllLoader.WiseUninstall() ? ACExitCode.Done : ACExitCode.UninstallServiceFail);
         }
 
-        public ACExitCode t_WiseUninstall_DeviceView()
+        public ACExitCode WiseUninstall_DeviceView()
         {
             return Run("WiseDevicesUninstall", () => dllLoader.WiseDevicesUninstall() ? ACExitCode.Done : ACExitCode.UninstallDeviceViewFail);
         }
