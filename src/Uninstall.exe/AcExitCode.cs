@@ -41,7 +41,7 @@ namespace Uninstaller
         /// <summary>
         /// Assign uninstaller id
         /// </summary>
-        public void SetServiceinstallerStatus(int UninstallerId)
+        public void SetUninstallerId(int UninstallerId)
         {
             this.Id |= (UninstallerId << 20);
         }
